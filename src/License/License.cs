@@ -132,6 +132,7 @@ namespace License
                         }
 
                         retVal[4] = installation_type.ToString();
+                        retVal[2] = message;
                     }
                     else
                     {
@@ -141,7 +142,6 @@ namespace License
                         retVal[3] = "false";
                         retVal[4] = installation_type.ToString();
                     }
-                    retVal[2] = message;
                     toSend.valid = valid1;
                     toSend.dngNr = dngNr1;
                     toSend.until = until;
@@ -191,7 +191,7 @@ namespace License
                 item.value = Tools.dngL(_valid, _dongle, _until, _creation, _message, _installationType);
 
                 var aJSON = Newtonsoft.Json.JsonConvert.SerializeObject(item);
-                CouchDB.PUT_Couch(CouchDB.enumTypeConnection.Server, CouchDB.enumTypeDB.SlicedJobs, "_local/" + _name, aJSON);
+                CouchDB.PUT_Couch(aJSON, CouchDB.enumTypeConnection.Server, CouchDB.enumTypeDB.SlicedJobs, "_local/" + _name);
 
             }
             catch (Exception E)

@@ -9,7 +9,7 @@ namespace SelvaTro.Classes
     {
         public string _id { get; set; }
         public string _rev { get; set; }
-        public object _attachments { get; set; }
+        public dynamic _attachments { get; set; }
         public string LogID { get; set; }
         public string FileName { get; set; }
         public string InputType { get; set; }

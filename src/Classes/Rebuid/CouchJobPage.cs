@@ -143,7 +143,7 @@ namespace SelvaTro.Classes.Rebuid
             int w, ci = -1, wi = -1, si = -1;
             using (IPixelCollection<byte> pixels = _image.GetPixels())
             {
-                w = _image.Width / 2;
+                w = (int)_image.Width / 2;
 
                 for (int h = 1; h < _image.Height; h++)
                 {
@@ -155,7 +155,7 @@ namespace SelvaTro.Classes.Rebuid
                     }
                 }
 
-                for (int h = _image.Height - 1; h > 0; h--)
+                for (int h = (int)_image.Height - 1; h > 0; h--)
                 {
                     IPixel<byte> pixel = pixels.GetPixel(w, h);
                     if ((MagickColor)pixel.ToColor() != MagickColors.LightGray)
@@ -165,7 +165,7 @@ namespace SelvaTro.Classes.Rebuid
                     }
                 }
 
-                int h2 = _image.Height / 2;
+                int h2 = (int)_image.Height / 2;
 
                 for (w = 1; w < _image.Width; w++)
                 {
@@ -180,7 +180,7 @@ namespace SelvaTro.Classes.Rebuid
 
             if (wi > 0 && ci > 0 && si > 0)
             {
-                return (MagickImage)_image.Clone(ci, wi, _image.Width - (ci * 2), si - wi);
+                return (MagickImage)_image.Clone(ci, wi, (uint)(_image.Width - (ci * 2)), (uint)(si - wi));
             }
             return _image;
         }
@@ -191,7 +191,7 @@ namespace SelvaTro.Classes.Rebuid
             MagickColor bc = MagickColors.Transparent;
             using (IPixelCollection<byte> pixels = _image.GetPixels())
             {
-                w = _image.Width / 2;
+                w = (int)_image.Width / 2;
 
                 for (int h = 1; h < _image.Height; h++)
                 {
@@ -211,7 +211,7 @@ namespace SelvaTro.Classes.Rebuid
                     }
                 }
 
-                for (int h = _image.Height - 1; h > 0; h--)
+                for (int h = (int)_image.Height - 1; h > 0; h--)
                 {
                     MagickColor pixel = (MagickColor)pixels.GetPixel(w, h).ToColor();
 
@@ -229,7 +229,7 @@ namespace SelvaTro.Classes.Rebuid
                     }
                 }
 
-                int h2 = _image.Height / 2;
+                int h2 = (int)_image.Height / 2;
 
                 for (w = 1; w < _image.Width; w++)
                 {
@@ -251,7 +251,7 @@ namespace SelvaTro.Classes.Rebuid
 
             if (wi > 0 && ci > 0 && si > 0)
             {
-                return new MagickImage(_image.Clone(ci, wi, _image.Width - (ci * 2), si - wi));
+                return new MagickImage(_image.Clone(ci, wi, (uint)(_image.Width - (ci * 2)), (uint)(si - wi)));
             }
             return _image;
         }

@@ -1,4 +1,5 @@
 using ImageMagick;
+using ImageMagick.Factories;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -269,7 +270,7 @@ namespace SelvaTro.Classes.Rebuid
                 {
                     if (width <= 0) width = side.separations[0].Image.Width;
                     if (height <= 0) height = side.separations[0].Image.Height;
-                    finalCMYK = new MagickImage(MagickColors.White, width.ToInt(), height.ToInt());
+                    finalCMYK = new MagickImage(MagickColors.White, (uint)width.ToInt(), (uint)height.ToInt());
                     finalCMYK.ColorSpace = ColorSpace.CMYK;
                 }
                 else

@@ -1,4 +1,5 @@
 using ImageMagick;
+using ImageMagick.Factories;
 using SelvaTro.DataBase;
 using SelvaTro.Models;
 using SelvaTro.Models.FromServer;
@@ -339,8 +340,8 @@ namespace SelvaTro.Classes {
                          JobName, item.Name);
                         MagickImage im = new MagickImage(new MagickFactory().Image.Create(b));
                         if (ConfigFile.PrepressLayout != "sheet") {// we need original dimensions no resize
-                            myPPF.OriginalImageWidth4Plate = im.Width;
-                            myPPF.OriginalImageHeight4Plate = im.Height;
+                            myPPF.OriginalImageWidth4Plate = (int)im.Width;
+                            myPPF.OriginalImageHeight4Plate = (int)im.Height;
                             myPPF.OriginalImageKeyWidth = keyWidth;
                         }
 
@@ -405,15 +406,15 @@ namespace SelvaTro.Classes {
                 int width = ConfigFile.PlateWidth.ToInt();
                 if (typeSetup != "SHEET") {
                     if (height <= image.Height) {// must be bigger than images!
-                        height = image.Height + 10;
+                        height = (int)image.Height + 10;
                     }
 
                     if (width <= image.Width) {
-                        width = image.Width + 10;
+                        width = (int)image.Width + 10;
                     }
                 }
 
-                MagickImage mim = new MagickImage(MagickColors.LightGray, width, height);
+                MagickImage mim = new MagickImage(MagickColors.LightGray, (uint)width, (uint)height);
                 mim.Composite(image, Gravity.South, 0, 5);
                 return mim;
             } catch { }
@@ -459,8 +460,8 @@ namespace SelvaTro.Classes {
         private void CropByHeight(ref MagickImage _im) {
             double h = ConfigFile.PrintHeight.MmToPixel(myPPF.FirstDPI);
             if (h > 0 && _im.Height > h) {
-                _im.Crop(_im.Width.ToInt(), h.ToInt(), Gravity.North);
-                _im.RePage();
+                _im.Crop((uint)_im.Width.ToInt(), (uint)h.ToInt(), Gravity.North);
+                _im.ResetPage();
             }
         }
 
@@ -473,24 +474,24 @@ namespace SelvaTro.Classes {
             }
 
             if (startSide > 0 && _im.Height > startSide) {
-                MagickImage mi = new MagickImage(MagickColors.White, _im.Width.ToInt(), startSide.ToInt());
+                MagickImage mi = new MagickImage(MagickColors.White, (uint)_im.Width.ToInt(), (uint)startSide.ToInt());
                 _im.Composite(mi, Gravity.South);
             }
 
             if (h > 0 && _im.Height > h) {
-                _im.Crop(_im.Width.ToInt(), (_im.Height - h).ToInt(), Gravity.South);
-                _im.RePage();
+                _im.Crop((uint)_im.Width.ToInt(), (uint)(_im.Height - h).ToInt(), Gravity.South);
+                _im.ResetPage();
             }
         }
 
         private void CropByWidth(ref MagickImage im) {
             if (im.Width > CalculatedWidth) {
-                im.Crop(CalculatedWidth.ToInt(), im.Height, Gravity.Center);
-                im.RePage();
+                im.Crop((uint)CalculatedWidth.ToInt(), im.Height, Gravity.Center);
+                im.ResetPage();
             }
 
             if (im.Width < CalculatedWidth) {
-                MagickImage mi = new MagickImage(MagickColors.White, CalculatedWidth.ToInt(), im.Height);
+                MagickImage mi = new MagickImage(MagickColors.White, (uint)CalculatedWidth.ToInt(), im.Height);
                 mi.Composite(im, Gravity.Center);
                 im = mi;
             }
@@ -499,7 +500,7 @@ namespace SelvaTro.Classes {
         private void CreateFinalImage(ref MagickImage im) {
             int h = (ConfigFile.PrintHeight.ToInt()).MmToPixel(myPPF.FirstDPI);
             if (im.Height < h) {
-                MagickImage mi = new MagickImage(MagickColors.White, im.Width, h.ToInt());
+                MagickImage mi = new MagickImage(MagickColors.White, im.Width, (uint)h.ToInt());
                 mi.Composite(im, Gravity.South);
                 im = mi;
             }

@@ -10,7 +10,6 @@ using System.IO;
 using System.Data;
 using Newtonsoft.Json;
 
-using ColorMine.ColorSpaces.Comparisons;
 using System.Web;
 using SelvaTro.Classes;
 using ImageMagick;
@@ -896,7 +895,7 @@ namespace SelvaTro.DataBase
         }
 
 
-        public static int PNG_Couch(enumTypeConnection _conn, enumTypeDB _DBType, string _jobName, string _pngName, byte[] _png, bool _reverse, string _revision = "")
+        public static int PNG_Couch(enumTypeConnection _conn, enumTypeDB _DBType, string _jobName, string _pngName, byte[] _png, bool _reverse = false, string _revision = "")
         {
             int result = -1;
             lock (oLockDB)
@@ -909,7 +908,7 @@ namespace SelvaTro.DataBase
                         _DBName = FinalJobsName;
                     }
 
-                    if(_DBType == enumTypeDB.final2Sheet)
+                    if(_DBType == enumTypeDB.final2Sheet || _DBType == enumTypeDB.final2Job)
                     {
                         _DBName = Final2JobsName;
                     }

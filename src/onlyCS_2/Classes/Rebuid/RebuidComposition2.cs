@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using ImageMagick;
+using ImageMagick.Factories;
 using SelvaTro.DataBase;
 using Newtonsoft.Json;
 
@@ -57,7 +58,7 @@ namespace SelvaTro.Classes.Rebuid
             if (cPage.Front.ComposedImage != null)
             {
                 InsertSliceLinesInPicture _ImageWithAllLines = new InsertSliceLinesInPicture(cPage.Front.ComposedImage.ToBitmap(), ConfigFile.KeyWidth.MmToPixel(25).ToInt(),
-                    color: new ColorRGB(1, 1, 1));
+                    _finalColor: new ColorRGB(1, 1, 1));
 
                 _ImageWithAllLines.ConvertedImage.ColorSpace = ColorSpace.CMYK;
                 cPage.Front.ComposedImage = _ImageWithAllLines.ConvertedImage;
@@ -351,7 +352,7 @@ namespace SelvaTro.Classes.Rebuid
                     {
                         height = side.separations[0].Image.Height;
                     }
-                    composed = new MagickImage(MagickColors.White, width.ToInt(), height.ToInt());
+                    composed = new MagickImage(MagickColors.White, (uint)width.ToInt(), (uint)height.ToInt());
                     composed.ColorSpace = ColorSpace.CMYK;
                 }
                 else

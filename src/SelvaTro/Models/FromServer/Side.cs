@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace SelvaTro.Models.FromServer
+{
+    internal class Side
+    {
+        public List<Separation> separations { get; set; }
+
+        public void Dispose()
+        {
+            separations?.Clear();
+        }
+    }
+}
