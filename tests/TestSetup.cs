@@ -20,12 +20,13 @@ namespace SelvaTro.Tests
     internal static class TestSetup
     {
         /// <summary>
-        /// Magick's native library before System.Drawing, as Program.Main does
+        /// as Program.Main: Magick's native library before System.Drawing, and connections
         /// </summary>
         [ModuleInitializer]
         internal static void Init()
         {
             MagickNET.Initialize();
+            ServicePointManager.DefaultConnectionLimit = int.MaxValue; // as Program.Main
         }
 
         /// <summary>

@@ -19,6 +19,7 @@ namespace SelvaTro
         static void Main()
         {
             ImageMagick.MagickNET.Initialize(); // before System.Drawing: both bring GLib under Mono
+            ServicePointManager.DefaultConnectionLimit = int.MaxValue; // Mono keeps a connection for each response CouchDB.cs leaves open
             if (new ProcessLimit("SelvaTro", 1).ExceedLimit)
             {
                 return;
