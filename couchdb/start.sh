@@ -27,7 +27,7 @@ node -e 'const c = require(process.argv[1]); c.log = {file: process.argv[2]}; co
   "$here/config.json" "$scratch/log.txt" > "$scratch/config.json"
 
 cd "$scratch"
-node -r "$here/plain-json.js" "$here/node_modules/.bin/pouchdb-server" --in-memory --port 5984 --host 127.0.0.1 \
+node -r "$here/couchdb-like.js" "$here/node_modules/.bin/pouchdb-server" --in-memory --port 5984 --host 127.0.0.1 \
   -n -c "$scratch/config.json" > "$scratch/server.out" 2>&1 < /dev/null &
 pid=$!
 pid_file="${COUCH_PID_FILE:-$scratch/pid}"

@@ -86,6 +86,11 @@ namespace SelvaTro.Tests
             return (string)res.rev;
         }
 
+        internal static void Delete(string _path)
+        {
+            Client().UploadString(Url(_path), "DELETE", "");
+        }
+
         internal static string Attach(string _docPath, string _rev, string _name, byte[] _data, string _type = "image/png")
         {
             dynamic res = JsonConvert.DeserializeObject(Encoding.UTF8.GetString(Client(_type).UploadData(Url(_docPath + "/" + _name + "?rev=" + _rev), "PUT", _data)));

@@ -49,17 +49,7 @@ namespace SelvaTro
         /// </summary>
         internal static CommandsDB StartLicensed(MainForm _form)
         {
-            string slicedJobs = string.Format("http://{0}:{1}/{2}", ConfigFile.ClientIPAddress_Local, ConfigFile.ClientPort, CouchDB.SlicedJobsName);
-            if (CouchDB.ExistsDB(slicedJobs) < 0 && CouchDB.CreateDB(slicedJobs))
-            {
-                CouchDB.SecurityDB(slicedJobs);
-            }
-            CouchDB.CheckInsert_Design();
-            CouchDB.SET_RevLimit_Couch(10);
-
-            string prepress2 = string.Format("http://{0}:{1}/{2}", ConfigFile.ClientIPAddress_Local, ConfigFile.ClientPort, "inkzone-prepress-2");
-            ConfigFile.UsePrepress = CouchDB.ExistsDB(prepress2) >= 0 ? 2 : 1;
-
+            PrepareDatabase();
             CommandsDB commands = new CommandsDB();
             Thread convert = new Thread(() =>
             {
@@ -75,6 +65,23 @@ namespace SelvaTro
             convert.IsBackground = true;
             convert.Start();
             return commands;
+        }
+
+        /// <summary>
+        /// the client's sliced jobs database with its views, and the prepress version in use
+        /// </summary>
+        internal static void PrepareDatabase()
+        {
+            string slicedJobs = string.Format("http://{0}:{1}/{2}", ConfigFile.ClientIPAddress_Local, ConfigFile.ClientPort, CouchDB.SlicedJobsName);
+            if (CouchDB.ExistsDB(slicedJobs) < 0 && CouchDB.CreateDB(slicedJobs))
+            {
+                CouchDB.SecurityDB(slicedJobs);
+            }
+            CouchDB.CheckInsert_Design();
+            CouchDB.SET_RevLimit_Couch(10);
+
+            string prepress2 = string.Format("http://{0}:{1}/{2}", ConfigFile.ClientIPAddress_Local, ConfigFile.ClientPort, "inkzone-prepress-2");
+            ConfigFile.UsePrepress = CouchDB.ExistsDB(prepress2) >= 0 ? 2 : 1;
         }
     }
 }
