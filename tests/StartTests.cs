@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
@@ -43,15 +44,14 @@ namespace SelvaTro.Tests
             ConfigFile.ClientIPAddress = "127.0.0.2";
             IPRecognition.StartIPRecognition(ConfigFile.ClientIPAddress);
 
+            // one datagram once the listener is up: a later one would change the address in another test
+            Assert.True(SlicedJob.WaitFor(() => IPGlobalProperties.GetIPGlobalProperties().GetActiveUdpListeners().Any(l => l.Port == 60020), 30));
             byte[] announce = Encoding.ASCII.GetBytes("ValneRioServer-127.0.0.9");
             using (UdpClient server = new UdpClient())
             {
-                Assert.True(SlicedJob.WaitFor(() =>
-                {
-                    server.Send(announce, announce.Length, "127.0.0.1", 60020);
-                    return ConfigFile.ServerIPAddress == "127.0.0.9";
-                }, 30));
+                server.Send(announce, announce.Length, "127.0.0.1", 60020);
             }
+            Assert.True(SlicedJob.WaitFor(() => ConfigFile.ServerIPAddress == "127.0.0.9", 30));
             Assert.Contains("ServerIPAddress=127.0.0.9", File.ReadAllText(Path.Combine(dir, "SelvaTro.ini")));
         }
 
@@ -92,7 +92,7 @@ namespace SelvaTro.Tests
             using (MainForm form = new MainForm("test"))
             {
                 form.CreateControl();
-                IDisposable commands = Program.StartLicensed(form);
+                var started = Program.StartLicensed(form);
                 try
                 {
                     Assert.True(SlicedJob.WaitFor(() =>
@@ -104,7 +104,8 @@ namespace SelvaTro.Tests
                 finally
                 {
                     ConfigFile.Running = false;
-                    commands.Dispose();
+                    started.convert.Join();
+                    ((IDisposable)started.commands).Dispose();
                 }
             }
         }

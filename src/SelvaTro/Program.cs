@@ -47,7 +47,7 @@ namespace SelvaTro
         /// <summary>
         /// the work that runs only with a valid licence
         /// </summary>
-        internal static CommandsDB StartLicensed(MainForm _form)
+        internal static (CommandsDB commands, Thread convert) StartLicensed(MainForm _form)
         {
             PrepareDatabase();
             CommandsDB commands = new CommandsDB();
@@ -64,7 +64,7 @@ namespace SelvaTro
             });
             convert.IsBackground = true;
             convert.Start();
-            return commands;
+            return (commands, convert);
         }
 
         /// <summary>
