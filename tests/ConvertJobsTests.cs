@@ -80,15 +80,18 @@ namespace SelvaTro.Tests
         }
 
         [Fact]
-        public void SlicedJobWithoutSidesEndsInError()
+        public void SlicedJobWithoutSidesOrWorkEndsInError()
         {
-            string job = SlicedJob.NewName();
-            SlicedJob.Put(job, false);
+            string noSides = SlicedJob.NewName(), pdfWithoutCoverageOrPreview = SlicedJob.NewName();
+            SlicedJob.Put(noSides, false);
+            SlicedJob.Put(pdfWithoutCoverageOrPreview, true, "PDF");
 
             Convert();
 
-            Assert.Equal("EndError", SlicedJob.LogStatus(job));
-            Assert.Null(Couch.Get("inkzone-prepress/" + job));
+            Assert.Equal("EndError", SlicedJob.LogStatus(noSides));
+            Assert.Equal("EndError", SlicedJob.LogStatus(pdfWithoutCoverageOrPreview));
+            Assert.Null(Couch.Get("inkzone-prepress/" + noSides));
+            Assert.Null(Couch.Get("inkzone-prepress/" + pdfWithoutCoverageOrPreview));
         }
 
         private static string PutPreview(string _jobName, string _date, double _waitingHours)

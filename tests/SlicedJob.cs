@@ -55,14 +55,14 @@ namespace SelvaTro.Tests
         /// <summary>
         /// puts a job doc for this client, its attachments and its EndServer log; returns the sliced doc id
         /// </summary>
-        internal static string Put(string _jobName, bool _withSides = true, string _clientIP = "127.0.0.1")
+        internal static string Put(string _jobName, bool _withSides = true, string _inputType = "TIFF")
         {
             EnsureCalibration();
             string id = "cfg" + _jobName + "_" + _jobName;
             string rev = Couch.Put(CouchDbName + "/" + id, new
             {
-                JobName = _jobName, ClientIP = _clientIP, TypeDoc = "job", LogID = "Log_" + _jobName, InputType = "TIFF",
-                Config = new { calculate_coverage = true, pdf4preview = false, input_format = "TIFF" },
+                JobName = _jobName, ClientIP = "127.0.0.1", TypeDoc = "job", LogID = "Log_" + _jobName, InputType = _inputType,
+                Config = new { calculate_coverage = _inputType != "PDF", pdf4preview = false, input_format = _inputType },
                 SheetNumber = "1", Side = "front", Date = DateTime.Now.ToString("yyyyMMdd_HHmmss"), Customer = "Press1",
                 PSExtentWidth = 760, PSExtentHeight = 600
             });

@@ -1,4 +1,5 @@
 using SelvaTro.Classes;
+using SelvaTro.Controls;
 using SelvaTro.DataBase;
 using SelvaTro.Forms;
 using System;
@@ -6,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Reflection;
 using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
@@ -82,6 +84,21 @@ namespace SelvaTro.Tests
             Assert.Contains("press" + mine, jobs.GetConfigs());
             Assert.Equal(mine, jobs.GetJobNames("press" + mine).Single().JobName);
             Assert.DoesNotContain(jobs.GetJobNames(), j => j.JobName == other);
+        }
+
+        [Fact]
+        public void ServerAddressEntryShowsAndSavesTheAddress()
+        {
+            using (MainForm form = new MainForm("test"))
+            {
+                IPTextBox box = form.Controls.OfType<IPTextBox>().Single();
+                Assert.Equal("127.0.0.1", box.Text);
+
+                box.Text = "127.0.0.6";
+                typeof(Control).GetMethod("OnLeave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { EventArgs.Empty });
+            }
+            Assert.Equal("127.0.0.6", ConfigFile.ServerIPAddress);
+            Assert.Contains("ServerIPAddress=127.0.0.6", File.ReadAllText(Path.Combine(dir, "SelvaTro.ini")));
         }
 
         [Fact]
