@@ -1,6 +1,7 @@
 using ImageMagick;
 using SelvaTro.Classes;
 using SelvaTro.Classes.CommandsDB;
+using SelvaTro.Classes.Rebuid;
 using SelvaTro.DataBase;
 using System;
 using System.Collections.Generic;
@@ -108,6 +109,56 @@ namespace SelvaTro.Tests
             Assert.NotEqual(before[1], after[1]);
             AssertSpotVisible(sheet + "/1_front.png");
             AssertSpotVisible(sheet + "/1_back.png");
+        }
+
+        // no cyan and black ink on the right half of pages 1, 2 and 10: page 10 keeps its number, the ink stays black on white
+        private static void AssertPagesByNumberInBlack(string _page1, string _page10)
+        {
+            Assert.NotNull(Couch.Get(_page10)._attachments["10_front.png"]);
+            using (var image = new MagickImage(Couch.GetBytes(_page1 + "/1_front.png")))
+            {
+                image.ColorSpace = ColorSpace.sRGB;
+                var pixels = image.GetPixels();
+                var ink = pixels.GetPixel(300, 150).ToColor();
+                var paper = pixels.GetPixel(50, 150).ToColor();
+                Assert.True(ink.R < 80 && ink.G < 80 && paper.G > 200, "ink " + ink + ", paper " + paper);
+            }
+        }
+
+        [Fact]
+        public void RebuildPlacesPagesByNumberAndInksInTheirChannels()
+        {
+            string job = SlicedJob.NewName(), doc = "inkzone-prepress/" + job;
+            string rev = Couch.Put(doc, new { sheetnumber = 1 });
+            foreach (int page in new[] { 1, 2, 10 })
+            {
+                rev = Couch.Attach(doc, rev, page + "_front_cyan.png", SlicedJob.Png(0, 0));
+                rev = Couch.Attach(doc, rev, page + "_front_black.png", SlicedJob.Png(190, 190));
+            }
+
+            using (var rebuild = new RebuidComposition(job))
+            {
+                Assert.Equal("", rebuild.Error);
+            }
+            AssertPagesByNumberInBlack(doc, doc);
+        }
+
+        [Fact]
+        public void RebuildForPrepress2PlacesSheetsByNumberAndInksInTheirChannels()
+        {
+            string job = SlicedJob.NewName(), doc = "inkzone-prepress-2/" + job;
+            Couch.Put(doc, new { sheetnumber = 1 });
+            foreach (int page in new[] { 1, 2, 10 })
+            {
+                string rev = Couch.Attach(doc + "_" + page, Couch.Put(doc + "_" + page, new { job }), page + "_front_cyan.png", SlicedJob.Png(0, 0));
+                Couch.Attach(doc + "_" + page, rev, page + "_front_black.png", SlicedJob.Png(190, 190));
+            }
+
+            using (var rebuild = new RebuidComposition2(job))
+            {
+                Assert.Equal("", rebuild.Error);
+            }
+            AssertPagesByNumberInBlack(doc + "_1", doc + "_10");
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace SelvaTro.Tests
             }
         }
 
-        private static byte[] Png(int _inkFrom, int _inkWidth)
+        internal static byte[] Png(int _inkFrom, int _inkWidth)
         {
             using (var image = new MagickImage(MagickColors.White, width, height))
             {

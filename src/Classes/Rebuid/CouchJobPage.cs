@@ -87,7 +87,10 @@ namespace SelvaTro.Classes.Rebuid
             catch (Exception ex)
             {
                 LogFiles.SaveLogFile("Failed create preview spots image! " + ex.Message, 1);
-                finalSpot.Dispose();
+                if (!ReferenceEquals(finalSpot, CMYKPreview))// the spots are laid onto the preview itself
+                {
+                    finalSpot.Dispose();
+                }
                 return CMYKPreview;
             }
             return finalSpot;

@@ -103,6 +103,7 @@ namespace SelvaTro.Classes.Rebuid
             Images.ForEach(im =>
             {
                 string[] sName = im.Name.Split('_');
+                while (sName.Length >= 2 && Pages.Count < sName[0].ToInt() - 1) Pages.Add(new CouchJobPage());// a page goes to its number's slot, whatever the sort
                 if (sName.Length == 3)//separation
                 {
                     int page = sName[0].ToInt();
@@ -261,12 +262,12 @@ namespace SelvaTro.Classes.Rebuid
                     width = toAdd.Image.Width;
                     height = toAdd.Image.Height;
                 }
-
+                else colorImages.Add(null);// keeps each ink in its own CMYK channel
             }
             MagickImage finalCMYK = null;
             if (side.separations.Count > 0)
             {
-                if (colorImages.Count == 0)
+                if (colorImages.All(im => im == null))
                 {
                     if (width <= 0) width = side.separations[0].Image.Width;
                     if (height <= 0) height = side.separations[0].Image.Height;
@@ -275,7 +276,7 @@ namespace SelvaTro.Classes.Rebuid
                 }
                 else
                 {
-                    IEnumerable<IMagickImage<byte>> col = colorImages;
+                    IEnumerable<IMagickImage<byte>> col = colorImages.Select(im => im ?? new MagickImage(MagickColors.White, (uint)width.ToInt(), (uint)height.ToInt()));
                     using (MagickImageCollection collection = new MagickImageCollection())
                     {
                         collection.AddRange(col);

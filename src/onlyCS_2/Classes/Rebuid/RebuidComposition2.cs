@@ -149,6 +149,10 @@ namespace SelvaTro.Classes.Rebuid
                 images.ForEach(im =>
                 {
                     var data = im.Name.Split('_');
+                    while (data.Length >= 2 && Pages.Count < data[0].ToInt() - 1)// a page goes to its number's slot, whatever the order of sheets and names
+                    {
+                        Pages.Add(new CouchJobPage());
+                    }
                     if (data.Length == 3)
                     {
                         int pageNb = data[0].ToInt();
@@ -338,11 +342,15 @@ namespace SelvaTro.Classes.Rebuid
                     width = image.Image.Width;
                     height = image.Image.Height;
                 }
+                else
+                {
+                    ImagesColor.Add(null);// keeps each ink in its own CMYK channel
+                }
             }
             MagickImage composed = null;
             if (side.separations.Count > 0)
             {
-                if (ImagesColor.Count == 0)
+                if (ImagesColor.All(im => im == null))
                 {
                     if (width <= 0)
                     {
@@ -359,7 +367,7 @@ namespace SelvaTro.Classes.Rebuid
                 {
                     using (var images = new MagickImageCollection())// combine the separations into a cmyk image
                     {
-                        images.AddRange(ImagesColor);
+                        images.AddRange(ImagesColor.Select(im => im ?? new MagickImage(MagickColors.White, (uint)width.ToInt(), (uint)height.ToInt())));
                         if (images.Count > 0)
                         {
                             images.ForEach(u => { u.Negate(); });
