@@ -55,6 +55,9 @@ namespace SelvaTro.Tests
             {
                 Assert.True(plate.Width >= 745 && plate.Height >= 605);
                 Assert.Equal(MagickColors.LightGray, plate.GetPixels().GetPixel(1, 1).ToColor());
+                // cropped to the print start and height: (59.5 + 510) mm at 12.7 dpi, of the 600 mm sheet
+                int rows = Enumerable.Range(0, (int)plate.Height).Count(y => !MagickColors.LightGray.Equals(plate.GetPixels().GetPixel((int)plate.Width / 2, y).ToColor()));
+                Assert.InRange(rows, 284, 286);
             }
             Assert.Contains(Items4Display.Items, i => i.name == job && i.image?.Height == 65);
             Assert.Equal("EndClient", SlicedJob.LogStatus(job));
@@ -82,14 +85,17 @@ namespace SelvaTro.Tests
         [Fact]
         public void SlicedJobWithoutSidesOrWorkEndsInError()
         {
-            string noSides = SlicedJob.NewName(), pdfWithoutCoverageOrPreview = SlicedJob.NewName();
+            string noSides = SlicedJob.NewName(), pdfWithoutCoverageOrPreview = SlicedJob.NewName(), brokenImage = SlicedJob.NewName();
             SlicedJob.Put(noSides, false);
             SlicedJob.Put(pdfWithoutCoverageOrPreview, true, "PDF");
+            string broken = SlicedJob.CouchDbName + "/" + SlicedJob.Put(brokenImage);
+            Couch.Attach(broken, (string)Couch.Get(broken)._rev, "1_front_cyan.png", Encoding.ASCII.GetBytes("not a png"));
 
             Convert();
 
             Assert.Equal("EndError", SlicedJob.LogStatus(noSides));
             Assert.Equal("EndError", SlicedJob.LogStatus(pdfWithoutCoverageOrPreview));
+            Assert.Equal("EndError", SlicedJob.LogStatus(brokenImage));
             Assert.Null(Couch.Get("inkzone-prepress/" + noSides));
             Assert.Null(Couch.Get("inkzone-prepress/" + pdfWithoutCoverageOrPreview));
         }

@@ -40,6 +40,19 @@ namespace SelvaTro.Tests
             var cc = new CoverageCalculator(Slices(8, 4, (s, r) => s * 10), 5, 1, 6, 10, 40, 4, 4, 0, 25.4);
             Assert.Equal(new double[] { 0, 5, 25, 45, 65, 0 }, cc.KeyValues);
         }
+
+        [Fact]
+        public void AFailedCalculationIsLogged()
+        {
+            string dir = TestSetup.ResetConfig();
+            ConfigFile.LogActive = true;
+
+            // slices as wide as the keys and on their edges: no key finds a slice
+            new CoverageCalculator(Slices(4, 1, (s, r) => 1), 10, 1, 4, 10, 40, 1, 1, 0, 25.4);
+            ConfigFile.LogActive = false;
+
+            Assert.StartsWith("failed:  ", File.ReadAllText(Path.Combine(dir, DateTime.Now.ToString("yyyyMMdd") + "_log.txt")));
+        }
     }
 
     public class ConfigFileTests : IDisposable

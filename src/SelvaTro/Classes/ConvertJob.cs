@@ -371,6 +371,7 @@ namespace SelvaTro.Classes {
                 }
             } catch (Exception ex) {
                 LogFiles.SaveLogFile("transform separation " + ex.Message, 1);
+                Error = "transform separation " + ex.Message;
             }
         }
 
@@ -468,7 +469,7 @@ namespace SelvaTro.Classes {
         private void CropByOffset(ref MagickImage _im) {
             double startSide = PrepressLayout == "sheet" ? CutOffBottom : PrintStart;
             startSide = startSide.MmToPixel(myPPF.FirstDPI);
-            double h = (_im.Height - PrintHeight - PrintStart).MmToPixel(myPPF.FirstDPI);
+            double h = _im.Height - PrintHeight.MmToPixel(myPPF.FirstDPI) - startSide;
             if (h < 0) {
                 h = 0;
             }
