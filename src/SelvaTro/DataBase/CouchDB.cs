@@ -301,7 +301,7 @@ namespace SelvaTro.DataBase
                     {
                         _DBName = FinalJobsName;
                     }
-                    if (_DBType == CouchDB.enumTypeDB.final2Job)
+                    if (_DBType == CouchDB.enumTypeDB.final2Job || _DBType == CouchDB.enumTypeDB.final2Sheet)
                     {
                         _DBName = Final2JobsName;
                     }
@@ -468,7 +468,7 @@ namespace SelvaTro.DataBase
         /// <summary>
         /// call an update handler on a document and gets revision number
         /// </summary>
-        public static string POST_Couch_UpdatesDoc(enumTypeConnection _conn, string _docName, string _updateName, string _KeyName = "", string _value = "")
+        public static string POST_Couch_UpdatesDoc(enumTypeConnection _conn, string _docName, string _updateName, string _KeyName = "", string _value = "", bool _retry = true)
         {
             string _rev = string.Empty;
             lock (oLockDB)
@@ -476,7 +476,7 @@ namespace SelvaTro.DataBase
                 try
                 {
 
-                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(string.Format("{0}/_design/config/_update/{1}/{2}{3}", DBAddress(_conn), _updateName, _docName, _KeyName == "" ? "" : "?" + _KeyName + "=" + _value));
+                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(string.Format("{0}/{1}/_design/config/_update/{2}/{3}{4}", DBAddress(_conn), SlicedJobsName, _updateName, _docName, _KeyName == "" ? "" : "?" + _KeyName + "=" + _value));
                     webRequest.Timeout = requestTimeout;
                     webRequest.Method = "POST";
                     webRequest.ContentType = "application/json";
@@ -492,7 +492,10 @@ namespace SelvaTro.DataBase
                     if (result.IndexOf("error") > 0)
                     {
                         LogFiles.SaveLogFile("postupDB " + result, LogLevel.ERROR);
-                        POST_Couch_UpdatesDoc(_conn, _docName, _updateName, _KeyName, _value);
+                        if (_retry)// once more, not without end
+                        {
+                            POST_Couch_UpdatesDoc(_conn, _docName, _updateName, _KeyName, _value, false);
+                        }
                     }
                     int pStart = result.IndexOf("rev");
                     if (pStart > 0)
@@ -842,6 +845,7 @@ namespace SelvaTro.DataBase
                         if (_rev.Length < 1)
                         {
                             result = -2;
+                            return result;
                         }
                         else
                         {
@@ -924,6 +928,7 @@ namespace SelvaTro.DataBase
                         if (_rev.Length < 1)
                         {
                             result = -2;
+                            return result;
                         }
                         else
                         {
