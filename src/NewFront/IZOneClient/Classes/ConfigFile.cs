@@ -79,6 +79,7 @@ namespace SelvaTro.Classes
         public static void StartThreadForFiles()
         {
             Thread t = new Thread(ThreadFilesChanges);
+            t.IsBackground = true;// the watch never ends by itself: it must not keep the program alive
             t.Start();
         }
 
