@@ -56,7 +56,8 @@ namespace SelvaTro.Tests
                 Assert.True(plate.Width >= 745 && plate.Height >= 605);
                 Assert.Equal(MagickColors.LightGray, plate.GetPixels().GetPixel(1, 1).ToColor());
                 // cropped to the print start and height: (59.5 + 510) mm at 12.7 dpi, of the 600 mm sheet
-                int rows = Enumerable.Range(0, (int)plate.Height).Count(y => !MagickColors.LightGray.Equals(plate.GetPixels().GetPixel((int)plate.Width / 2, y).ToColor()));
+                var pixels = plate.GetPixels();
+                int rows = Enumerable.Range(0, (int)plate.Height).Count(y => !MagickColors.LightGray.Equals(pixels.GetPixel((int)plate.Width / 2, y).ToColor()));
                 Assert.InRange(rows, 284, 286);
             }
             Assert.Contains(Items4Display.Items, i => i.name == job && i.image?.Height == 65);
