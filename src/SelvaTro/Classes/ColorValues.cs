@@ -65,13 +65,13 @@ namespace SelvaTro.Classes
 
                 var best = targets.rows.OrderByDescending(x => CalculateSimilarity(x.key, currColor)).First();
                 var difference = CalculateSimilarity(best.key, currColor);
-                LogFiles.SaveLogFile("similarity: " + difference, 3);
+                LogFiles.SaveLogFile("similarity: " + difference, (int)Constants.eLogType.info);
                 if (best.value.Length == 3 && difference > 0.30)
                 {
                     RGBColor[0] = best.value[0].ToString();
                     RGBColor[1] = best.value[1].ToString();
                     RGBColor[2] = best.value[2].ToString();
-                    LogFiles.SaveLogFile(currColor + " RGB: " + RGBColor[0] + " " + RGBColor[1] + " " + RGBColor[2] + difference.ToString(), 3);
+                    LogFiles.SaveLogFile(currColor + " RGB: " + RGBColor[0] + " " + RGBColor[1] + " " + RGBColor[2] + difference.ToString(), (int)Constants.eLogType.info);
                     CMYKColor = ConvertSimpleRGB2CMYK(best.value);
                 }
             }

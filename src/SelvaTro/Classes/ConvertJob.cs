@@ -177,7 +177,7 @@ namespace SelvaTro.Classes {
                         return true;
                     }
                     if (myPPF.Config.calculate_coverage) {
-                        LogFiles.SaveLogFile("preview not inserted", 1);
+                        LogFiles.SaveLogFile("preview not inserted", (int)Constants.eLogType.failed);
                     }
 
                     return myPPF.Config.calculate_coverage;
@@ -219,7 +219,7 @@ namespace SelvaTro.Classes {
                 Error = string.Empty;
                 return true;
             } catch (Exception ex) {
-                LogFiles.SaveLogFile("failed get job struct: " + ex.Message, 1);
+                LogFiles.SaveLogFile("failed get job struct: " + ex.Message, (int)Constants.eLogType.failed);
                 Error = "Invalid DB result for " + JobName;
             }
 
@@ -259,7 +259,7 @@ namespace SelvaTro.Classes {
                 JobConverted = dbStruct;
                 ret = true;
             } catch (Exception ex) {
-                LogFiles.SaveLogFile("convert job struct " + ex.Message, 1);
+                LogFiles.SaveLogFile("convert job struct " + ex.Message, (int)Constants.eLogType.failed);
                 ret = false;
             }
 
@@ -370,7 +370,7 @@ namespace SelvaTro.Classes {
                     });
                 }
             } catch (Exception ex) {
-                LogFiles.SaveLogFile("transform separation " + ex.Message, 1);
+                LogFiles.SaveLogFile("transform separation " + ex.Message, (int)Constants.eLogType.failed);
                 Error = "transform separation " + ex.Message;
             }
         }

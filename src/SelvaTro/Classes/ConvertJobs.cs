@@ -22,16 +22,16 @@ namespace SelvaTro.Classes
             JobsList JobsData = GetExistedJobs();
             for (int i = 0; i < JobsData.TypeDocument.Count; i++)
             {
-                LogFiles.SaveLogFile("start convert doc " + JobsData.TypeDocument[i], 2);
+                LogFiles.SaveLogFile("start convert doc " + JobsData.TypeDocument[i], (int)Constants.eLogType.message);
                 StartThread_ConvertJob(JobsData.TypeDocument[i]);
-                LogFiles.SaveLogFile("end convert doc " + JobsData.TypeDocument[i], 2);
+                LogFiles.SaveLogFile("end convert doc " + JobsData.TypeDocument[i], (int)Constants.eLogType.message);
                 SelvaTro.DataBase.CouchDB.Compact_Couch();
             }
             for (int i = 0; i < JobsData.TypePDF4Preview.Count; i++)
             {
-                LogFiles.SaveLogFile("start convert preview " + JobsData.TypePDF4Preview[i], 2);
+                LogFiles.SaveLogFile("start convert preview " + JobsData.TypePDF4Preview[i], (int)Constants.eLogType.message);
                 StartThread_PDF4Preview(JobsData.TypePDF4Preview[i]);
-                LogFiles.SaveLogFile("end convert preview" + JobsData.TypePDF4Preview[i], 2);
+                LogFiles.SaveLogFile("end convert preview" + JobsData.TypePDF4Preview[i], (int)Constants.eLogType.message);
                 SelvaTro.DataBase.CouchDB.Compact_Couch();
             }
 
@@ -69,7 +69,7 @@ namespace SelvaTro.Classes
                     }
                 }
             }
-            catch (Exception ex) { LogFiles.SaveLogFile(string.Format("faild getting existing job {0}", ex.Message), 1); }
+            catch (Exception ex) { LogFiles.SaveLogFile(string.Format("faild getting existing job {0}", ex.Message), (int)Constants.eLogType.failed); }
             System.Threading.Thread.Sleep(500);
             return jobslist;
         }
@@ -142,7 +142,7 @@ namespace SelvaTro.Classes
                 AddProgress.Invoke(1, Param.JobName);
                 
             }
-            catch (Exception ex) { LogFiles.SaveLogFile(String.Format("Failed convert job {0}", ex.Message), 1); }
+            catch (Exception ex) { LogFiles.SaveLogFile(String.Format("Failed convert job {0}", ex.Message), (int)Constants.eLogType.failed); }
         }
         #endregion End Convert Job
         #endregion End Methods

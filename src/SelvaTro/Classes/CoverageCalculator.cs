@@ -53,7 +53,7 @@ namespace SelvaTro.Classes
             catch (Exception x)
             {
                 var a1 = x.Message;
-                LogFiles.SaveLogFile("coverage calculation " + a1, 1);
+                LogFiles.SaveLogFile("coverage calculation " + a1, (int)Constants.eLogType.failed);
             }
         }
 

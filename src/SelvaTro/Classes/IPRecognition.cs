@@ -30,7 +30,7 @@ namespace SelvaTro.Classes
 
                 if (setIP == ConfigFile.LocalPC_IP || setIP == "127.0.0.1") return;
 
-                LogFiles.SaveLogFile("StartIPRecognition " + strBroadcastingAdr, 3);
+                LogFiles.SaveLogFile("StartIPRecognition " + strBroadcastingAdr, (int)Constants.eLogType.info);
                 Thread broadCastingSend_IP_asyc = new Thread(BroadCastingSend_IP_asyc);
                 broadCastingSend_IP_asyc.Start(setIP);
 
@@ -70,7 +70,7 @@ namespace SelvaTro.Classes
                     string returnData = System.Text.Encoding.ASCII.GetString(recvBuffer);
                     if (returnData.StartsWith("ValneRioServer - "))
                     {
-                        LogFiles.SaveLogFile("izplotserver sends : " + returnData, 3);
+                        LogFiles.SaveLogFile("izplotserver sends : " + returnData, (int)Constants.eLogType.info);
                     }
                 }
                 catch { }
@@ -117,7 +117,7 @@ namespace SelvaTro.Classes
             while (true)
             {
                 string toClient = string.Format("SelvaTroPress-{0}", ConfigFile.PressName);
-                LogFiles.SaveLogFile(toClient, 3);
+                LogFiles.SaveLogFile(toClient, (int)Constants.eLogType.info);
                 SendMessage(toClient);
                 Thread.Sleep(5000);
             }
@@ -144,7 +144,7 @@ namespace SelvaTro.Classes
                 {
                     if (ConfigFile.ServerIPAddress != ip2.ToString())
                     {
-                        LogFiles.SaveLogFile("izplotserver sends : " + receiveString, 3);
+                        LogFiles.SaveLogFile("izplotserver sends : " + receiveString, (int)Constants.eLogType.info);
                         ConfigFile.ServerIPAddress = ip2.ToString();
                         ConfigFile.SaveFile();
                     }

@@ -23,7 +23,7 @@ namespace SelvaTro.Classes
                     }
                     catch (Exception x)
                     {
-                        LogFiles.SaveLogFile("failed create slice zip: " + x.Message, 3);
+                        LogFiles.SaveLogFile("failed create slice zip: " + x.Message, (int)Constants.eLogType.info);
                         return null;
                     }
                 }
@@ -44,7 +44,7 @@ namespace SelvaTro.Classes
             }
             catch (Exception x)
             {
-                LogFiles.SaveLogFile("failed extract slice zip: " + x.Message, 3);
+                LogFiles.SaveLogFile("failed extract slice zip: " + x.Message, (int)Constants.eLogType.info);
                 result = "";
             }
             return result;

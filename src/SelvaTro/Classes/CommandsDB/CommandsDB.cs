@@ -76,7 +76,7 @@ namespace SelvaTro.Classes.CommandsDB
                   using (RebuidComposition2 rebuid = new RebuidComposition2((string)ssjob.job_name))
                   {
                     CouchDB.WriteCommandDocument(CouchDB.enumTypeConnection.Server, (string)ssjob.job_name, 2, rebuid.Error == "");
-                    LogFiles.SaveLogFile(String.Format("Rebuild composition: {0}", rebuid.Error), 3);
+                    LogFiles.SaveLogFile(String.Format("Rebuild composition: {0}", rebuid.Error), (int)Constants.eLogType.info);
                   }
                 }
                 else
@@ -84,7 +84,7 @@ namespace SelvaTro.Classes.CommandsDB
                   using (RebuidComposition rebuid = new RebuidComposition((string)ssjob.job_name))
                   {
                     CouchDB.WriteCommandDocument(CouchDB.enumTypeConnection.Server, (string)ssjob.job_name	, 1, rebuid.Error == "");
-                    LogFiles.SaveLogFile(String.Format("Rebuild composition: {0}", rebuid.Error), 3);
+                    LogFiles.SaveLogFile(String.Format("Rebuild composition: {0}", rebuid.Error), (int)Constants.eLogType.info);
                   }
                 }
               }

@@ -86,7 +86,7 @@ namespace SelvaTro.Classes.Rebuid
             }
             catch (Exception ex)
             {
-                LogFiles.SaveLogFile("Failed create preview spots image! " + ex.Message, 1);
+                LogFiles.SaveLogFile("Failed create preview spots image! " + ex.Message, (int)Constants.eLogType.failed);
                 if (!ReferenceEquals(finalSpot, CMYKPreview))// the spots are laid onto the preview itself
                 {
                     finalSpot.Dispose();
@@ -136,7 +136,7 @@ namespace SelvaTro.Classes.Rebuid
             }
             catch (Exception ex)
             {
-                LogFiles.SaveLogFile("Image composition: " + ex.Message, 3);
+                LogFiles.SaveLogFile("Image composition: " + ex.Message, (int)Constants.eLogType.info);
             }
             return baseImage;
         }

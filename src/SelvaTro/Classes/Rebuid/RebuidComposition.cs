@@ -177,7 +177,7 @@ namespace SelvaTro.Classes.Rebuid
             catch (Exception r)
             {
                 Error = r.Message;
-                LogFiles.SaveLogFile(string.Format("rebuild, get spot definition: {0}", r.Message), 2);
+                LogFiles.SaveLogFile(string.Format("rebuild, get spot definition: {0}", r.Message), (int)Constants.eLogType.message);
             }
         }
 

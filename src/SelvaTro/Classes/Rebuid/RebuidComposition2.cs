@@ -19,7 +19,7 @@ namespace SelvaTro.Classes.Rebuid
         private List<int> size = new List<int>();
         public RebuidComposition2(string _docName)
         {
-            LogFiles.SaveLogFile("start rebuild2 : " + _docName, 3);
+            LogFiles.SaveLogFile("start rebuild2 : " + _docName, (int)Constants.eLogType.info);
             try
             {
                 Error = "";
@@ -112,18 +112,18 @@ namespace SelvaTro.Classes.Rebuid
                 content = CouchDB.Get_Couch_content(CouchDB.enumTypeConnection.Client, CouchDB.enumTypeDB.final2Job, sheetID);
                 if (content == "")
                 {
-                    LogFiles.SaveLogFile("No job content: " + sheetID, 3);
+                    LogFiles.SaveLogFile("No job content: " + sheetID, (int)Constants.eLogType.info);
                     continue;
                 }
                 dynamic job = JsonConvert.DeserializeObject(content);
                 if (job == null)
                 {
-                    LogFiles.SaveLogFile("No valid job structure: " + sheetID, 3);
+                    LogFiles.SaveLogFile("No valid job structure: " + sheetID, (int)Constants.eLogType.info);
                     continue;
                 }
                 if (job._attachments == null)
                 {
-                    LogFiles.SaveLogFile("No attachements: " + sheetID, 3);
+                    LogFiles.SaveLogFile("No attachements: " + sheetID, (int)Constants.eLogType.info);
                     continue;
                 }
                 List<CouchImage> images = new List<CouchImage>();
@@ -282,7 +282,7 @@ namespace SelvaTro.Classes.Rebuid
             catch (Exception ex)
             {
                 Error = ex.Message;
-                LogFiles.SaveLogFile(string.Format("rebuild, get spot definition: {0}", ex.Message), 2);
+                LogFiles.SaveLogFile(string.Format("rebuild, get spot definition: {0}", ex.Message), (int)Constants.eLogType.message);
             }
         }
         private void CreateFinalComposedImageCMYK(ref CouchJobPage page)
