@@ -24,7 +24,7 @@ namespace SelvaTro.Tests
 
         private static double[] ZoneSettings(dynamic _unit)
         {
-            byte[] plain = Tools.mycr_byte(System.Convert.FromBase64String((string)_unit.zonesettingsx), Encoding.ASCII.GetBytes("ZONE_SETTINGS_KEY_PLACEHOLDER"));
+            byte[] plain = Tools.Encipher(System.Convert.FromBase64String((string)_unit.zonesettingsx), Encoding.ASCII.GetBytes("ZONE_SETTINGS_KEY_PLACEHOLDER"));
             return Encoding.ASCII.GetString(plain).Split(',').Select(double.Parse).ToArray();
         }
 

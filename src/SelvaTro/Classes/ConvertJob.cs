@@ -172,7 +172,7 @@ namespace SelvaTro.Classes {
                         return true;
                     }
                     if (c4p.TimeExpire() == 0) {
-                        c4p.ChangeJobLogStatusFromServer("EndError", "Expire time for waiting a matching job!");
+                        c4p.ChangeJobLogStatusFromServer(EnumStatus.Job.EndError, "Expire time for waiting a matching job!");
                         CouchDB.DeleteJob(CouchDB.enumTypeConnection.Server, CouchDB.enumTypeDB.SlicedJobs, myPPF.JobName);
                         return true;
                     }
@@ -189,11 +189,11 @@ namespace SelvaTro.Classes {
 
         public void ChangeJobLogStatusFromServer() {
             if (Error != "") {
-                CouchDB.UPDATE_Couch_ServerStatus(myPPF.LogID, CouchDB.enumTypeDB.SlicedJobs, "", "EndError", Error);
+                CouchDB.UPDATE_Couch_ServerStatus(myPPF.LogID, CouchDB.enumTypeDB.SlicedJobs, "", EnumStatus.Job.EndError, Error);
                 return;
             }
 
-            CouchDB.UPDATE_Couch_ServerStatus(myPPF.LogID, CouchDB.enumTypeDB.SlicedJobs, "", "EndClient", "");
+            CouchDB.UPDATE_Couch_ServerStatus(myPPF.LogID, CouchDB.enumTypeDB.SlicedJobs, "", EnumStatus.Job.EndClient, "");
         }
 
         public void Dispose() {
@@ -293,13 +293,13 @@ namespace SelvaTro.Classes {
                     list += string.Format("{0}{1}", i == 0 ? "" : ",", val);
                 }
 
-                byte[] keyOfXg = Encoding.ASCII.GetBytes("ZONE_SETTINGS_KEY_PLACEHOLDER");
+                byte[] zoneSettingsKey = Encoding.ASCII.GetBytes("ZONE_SETTINGS_KEY_PLACEHOLDER");
                 List<byte> b = new List<byte>();
                 for (int i = 0; i < list.Length; i++) {
                     b.Add((byte)list[i]);
                 }
 
-                newU.zonesettingsx = Tools.mycr_byte(b.ToArray(), keyOfXg);
+                newU.zonesettingsx = Tools.Encipher(b.ToArray(), zoneSettingsKey);
                 u.Add(newU);
             }
 
@@ -444,7 +444,7 @@ namespace SelvaTro.Classes {
             return mi;
         }
 
-        private MagickImage ChangeColorSpace(MagickImage im, Color cyan) {
+        private MagickImage ChangeColorSpace(MagickImage im, Color color) {
             MagickImage mi = new MagickImage(im);
             mi.Grayscale();
             mi.ColorSpace = ColorSpace.Gray;
@@ -461,7 +461,7 @@ namespace SelvaTro.Classes {
         private void CropByHeight(ref MagickImage _im) {
             double h = ConfigFile.PrintHeight.MmToPixel(myPPF.FirstDPI);
             if (h > 0 && _im.Height > h) {
-                _im.Crop((uint)_im.Width.ToInt(), (uint)h.ToInt(), Gravity.North);
+                _im.Crop(_im.Width, (uint)h.ToInt(), Gravity.North);
                 _im.ResetPage();
             }
         }
@@ -475,12 +475,12 @@ namespace SelvaTro.Classes {
             }
 
             if (startSide > 0 && _im.Height > startSide) {
-                MagickImage mi = new MagickImage(MagickColors.White, (uint)_im.Width.ToInt(), (uint)startSide.ToInt());
+                MagickImage mi = new MagickImage(MagickColors.White, _im.Width, (uint)startSide.ToInt());
                 _im.Composite(mi, Gravity.South);
             }
 
             if (h > 0 && _im.Height > h) {
-                _im.Crop((uint)_im.Width.ToInt(), (uint)(_im.Height - h).ToInt(), Gravity.South);
+                _im.Crop(_im.Width, (uint)(_im.Height - h).ToInt(), Gravity.South);
                 _im.ResetPage();
             }
         }
@@ -499,9 +499,9 @@ namespace SelvaTro.Classes {
         }
 
         private void CreateFinalImage(ref MagickImage im) {
-            int h = (ConfigFile.PrintHeight.ToInt()).MmToPixel(myPPF.FirstDPI);
+            int h = ConfigFile.PrintHeight.ToInt().MmToPixel(myPPF.FirstDPI);
             if (im.Height < h) {
-                MagickImage mi = new MagickImage(MagickColors.White, im.Width, (uint)h.ToInt());
+                MagickImage mi = new MagickImage(MagickColors.White, im.Width, (uint)h);
                 mi.Composite(im, Gravity.South);
                 im = mi;
             }

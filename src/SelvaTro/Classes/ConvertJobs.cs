@@ -15,7 +15,6 @@ namespace SelvaTro.Classes
         #region Construct
         public ConvertJobs(ShowAddProgress _addProgress)
         {
-            string IPServer = string.Format("http://{0}:{1}/{2}", ConfigFile.ClientIPAddress_Local, ConfigFile.ClientPort, "inkzone_sliced_jobs");
             AddProgress = _addProgress;
 
             #region Local
@@ -58,7 +57,7 @@ namespace SelvaTro.Classes
                         dynamic JobData = JsonConvert.DeserializeObject(SelvaTro.DataBase.CouchDB.GetJson_View(CouchDB.enumTypeConnection.Server, CouchDB.enumTypeDB.SlicedJobs, "Logs", new List<string> { JobId }));
                         if (JobData["rows"].Count > 0)
                         {
-                            if (JobData["rows"][0].value["status"] == Classes.EnumStatus.Job.EndServer.ToString())
+                            if (JobData["rows"][0].value["status"] == Classes.EnumStatus.Job.EndServer)
                             {
                                 if ((Data["rows"][i].value.TypeDoc != null) && ((string)Data["rows"][i].value.TypeDoc == Classes.EnumStatus.Job.TypeDoc.PDF4Preview.ToString().ToLower()))
                                     jobslist.TypePDF4Preview.Add((string)Data["rows"][i].value.JobID);
@@ -82,14 +81,14 @@ namespace SelvaTro.Classes
             if (cpdf4p.InsertPreview())
             {
                 cpdf4p.InsertPreview2();
-                cpdf4p.ChangeJobLogStatusFromServer(Classes.EnumStatus.Job.EndClient.ToString(), "");
+                cpdf4p.ChangeJobLogStatusFromServer(Classes.EnumStatus.Job.EndClient, "");
                 SelvaTro.DataBase.CouchDB.DeleteJob(CouchDB.enumTypeConnection.Server, CouchDB.enumTypeDB.SlicedJobs, _jobName, false);
             }
             else
             {                
                 if (cpdf4p.TimeExpire() == 0)
                 {
-                    cpdf4p.ChangeJobLogStatusFromServer(Classes.EnumStatus.Job.EndError.ToString(), "Expire time for waiting a matching job!");
+                    cpdf4p.ChangeJobLogStatusFromServer(Classes.EnumStatus.Job.EndError, "Expire time for waiting a matching job!");
                     SelvaTro.DataBase.CouchDB.DeleteJob(CouchDB.enumTypeConnection.Server, CouchDB.enumTypeDB.SlicedJobs, _jobName, false);
                 }               
             }
@@ -119,7 +118,6 @@ namespace SelvaTro.Classes
             Param.PrintStart = ConfigFile.StartPrintBottom;
             Param.PrepressLayout = ConfigFile.PrepressLayout;
             Param.CutOffBottom = ConfigFile.CutOffPaperBottom;
-            String log = String.Format("convert param: {0};{1};{2};{3};{4}", Param.JobName, Param.Keys, Param.KeyWidth, Param.PrintHeight, Param.PrintStart);
             ThreadConvertJob(Param);
         }
 

@@ -16,12 +16,11 @@ namespace SelvaTro.Classes
         {
             try
             {
-                string strT9 = DataBase.CouchDB.Get_Couch_content(DataBase.CouchDB.enumTypeConnection.Server, DataBase.CouchDB.enumTypeDB.SlicedJobs, _jobName);
-                pdf4doc = Newtonsoft.Json.JsonConvert.DeserializeObject<PDF4Preview>(strT9);
+                string content = DataBase.CouchDB.Get_Couch_content(DataBase.CouchDB.enumTypeConnection.Server, DataBase.CouchDB.enumTypeDB.SlicedJobs, _jobName);
+                pdf4doc = JsonConvert.DeserializeObject<PDF4Preview>(content);
             }
-            catch (Exception e)
+            catch
             {
-                string msg = e.Message;
             }
         }
         public ConvertPDF4Preview(PPF _ppf)
@@ -30,9 +29,8 @@ namespace SelvaTro.Classes
             {
                 pdf4doc = new PDF4Preview(_ppf);
             }
-            catch (Exception e)
+            catch
             {
-                string msg = e.Message;
             }
         }
 

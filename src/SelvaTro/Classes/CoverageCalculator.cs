@@ -52,8 +52,7 @@ namespace SelvaTro.Classes
             }
             catch (Exception x)
             {
-                var a1 = x.Message;
-                LogFiles.SaveLogFile("coverage calculation " + a1, (int)Constants.eLogType.failed);
+                LogFiles.SaveLogFile("coverage calculation " + x.Message, (int)Constants.eLogType.failed);
             }
         }
 

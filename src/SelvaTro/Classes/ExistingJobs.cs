@@ -27,15 +27,15 @@ namespace SelvaTro.Classes
             List<string> lst_IP = new List<string>() { ConfigFile.ClientIPAddress };
             if (ConfigFile.ClientIPAddress != "127.0.0.1" && ConfigFile.ClientIPAddress_Local == "127.0.0.1") lst_IP.Add("127.0.0.1");  // to get all jobs into local
 
-            var jObject = Newtonsoft.Json.JsonConvert.DeserializeObject(CouchDB.GetJson_View(CouchDB.enumTypeConnection.Server, CouchDB.enumTypeDB.SlicedJobs, "Jobs", lst_IP));
-            string jobFront = "";
-            string jobBack = "";
+            dynamic jObject = JsonConvert.DeserializeObject(CouchDB.GetJson_View(CouchDB.enumTypeConnection.Server, CouchDB.enumTypeDB.SlicedJobs, "Jobs", lst_IP));
+            string jobID = "";
+            string jobName = "";
             int i = 0;
-            while (i < ((dynamic)jObject).rows.Count)
+            while (i < jObject.rows.Count)
             {
-                jobFront = ((dynamic)jObject).rows[i].value.JobID;
-                jobBack = ((dynamic)jObject).rows[i].value.JobName;
-                Add(jobFront, jobBack);
+                jobID = jObject.rows[i].value.JobID;
+                jobName = jObject.rows[i].value.JobName;
+                Add(jobID, jobName);
                 ++i;
             }
         }

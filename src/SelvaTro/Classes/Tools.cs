@@ -22,7 +22,7 @@ namespace SelvaTro.Classes
             return new string(_name.Where(char.IsLetterOrDigit).ToArray());
         }
 
-        public static byte[] mycr_byte(byte[] _data, byte[] _key)
+        public static byte[] Encipher(byte[] _data, byte[] _key)
         {
             byte[] result = new byte[_data.Length];
             for (int i = 0; i < _data.Length; i++)
