@@ -54,29 +54,13 @@ namespace SelvaTro.DataBase
         public const string SlicedJobsName = "inkzone_sliced_jobs";
         const string FinalJobsName = "inkzone-prepress";
         const string Final2JobsName = "inkzone-prepress-2";
-        const string CommandsDB = "inkzone-commands";
+        const string CommandsName = "inkzone-commands";
 
         #endregion
 
         #region Database address (private)
 
         static string DBAddress(enumTypeConnection _conn)
-        {
-            if (_conn == CouchDB.enumTypeConnection.Server)
-            {
-                return string.Format("http://{0}:{1}",
-                ConfigFile.ServerIPAddress,
-                ConfigFile.ServerPort);
-            }
-            else
-            {
-                return string.Format("http://{0}:{1}",
-                ConfigFile.ClientIPAddress_Local,
-                ConfigFile.ClientPort);
-            }
-        }
-
-        static string DBGetRev(enumTypeConnection _conn)
         {
             if (_conn == CouchDB.enumTypeConnection.Server)
             {
@@ -120,14 +104,12 @@ namespace SelvaTro.DataBase
                         _user = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(_user));
                         _user = "Basic " + _user;
                         webRequest.Headers.Add("AUTHORIZATION", _user);
-                         
-                        string _json = _jsonDesign;
 
                         //validate json
                         JsonConvert.DeserializeObject(_jsonDesign);
 
                         //serialize object in json format
-                        Byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(_json);
+                        Byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(_jsonDesign);
                         webRequest.ContentLength = byteArray.Length;
                         using (Stream postStream = webRequest.GetRequestStream())
                         {
@@ -270,8 +252,7 @@ namespace SelvaTro.DataBase
                 dynamic _out = JsonConvert.DeserializeObject(new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()).ReadToEnd());
                 foreach (var _item in _out)
                 {
-                    string temp = (string)_item;
-                    outPut.Add(temp.ReplaceSpecialCharacters());
+                    outPut.Add(((string)_item).ReplaceSpecialCharacters());
                 }
             }
             catch (Exception _ex)
@@ -367,11 +348,8 @@ namespace SelvaTro.DataBase
                     _user = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(_user));
                     _user = "Basic " + _user;
                     webRequest.Headers.Add("AUTHORIZATION", _user);
-                    //file json
-                    string _file = _json;
-
                     //serialize object in json format 
-                    Byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(_file);
+                    Byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(_json);
                     webRequest.ContentLength = byteArray.Length;
                     using (Stream postStream = webRequest.GetRequestStream())
                     {
@@ -429,11 +407,8 @@ namespace SelvaTro.DataBase
                     _user = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(_user));
                     _user = "Basic " + _user;
                     webRequest.Headers.Add("AUTHORIZATION", _user);
-                    //file json
-                    string _file = _json;
-
                     //serialize object in json format 
-                    Byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(_file);
+                    Byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(_json);
                     webRequest.ContentLength = byteArray.Length;
                     using (Stream postStream = webRequest.GetRequestStream())
                     {
@@ -712,7 +687,7 @@ namespace SelvaTro.DataBase
                     }
 
                     //make an html request
-                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(string.Format("{0}/{1}/{2}", DBGetRev(_conn), _DBName,
+                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(string.Format("{0}/{1}/{2}", DBAddress(_conn), _DBName,
                             urlEncode ? HttpUtility.UrlEncode(_jobName) : _jobName));
                     webRequest.Timeout = requestTimeout;
                     webRequest.Method = "GET";
@@ -786,7 +761,7 @@ namespace SelvaTro.DataBase
                         {
                             _pngName = string.Format("{0}_front.png", _sheetNumber);
                         }
-                        string url = string.Format("{0}/{1}/{2}/{3}?rev={4}", DBGetRev(_conn), _DBName, _jobName, _pngName, _rev);
+                        string url = string.Format("{0}/{1}/{2}/{3}?rev={4}", DBAddress(_conn), _DBName, _jobName, _pngName, _rev);
                         Byte[] PixelBuffer = File.ReadAllBytes(_FPng);
                         request.UploadData(url, "PUT", PixelBuffer);
                     }
@@ -803,7 +778,7 @@ namespace SelvaTro.DataBase
                         {
                             _pngName = string.Format("{0}_back.png", _sheetNumber);
                         }
-                        string url = string.Format("{0}/{1}/{2}/{3}?rev={4}", DBGetRev(_conn), _DBName, _jobName, _pngName, _rev);
+                        string url = string.Format("{0}/{1}/{2}/{3}?rev={4}", DBAddress(_conn), _DBName, _jobName, _pngName, _rev);
                         Byte[] PixelBuffer = File.ReadAllBytes(_BPng);
 
                         request.UploadData(url, "PUT", PixelBuffer);
@@ -864,7 +839,7 @@ namespace SelvaTro.DataBase
                             }
 
                             string url = string.Format("{0}/{1}/{2}/{3}?rev={4}",
-                                DBGetRev(_conn),
+                                DBAddress(_conn),
                                 _DBName,
                                 _jobName,
                                 _imageName.ToLower(),
@@ -935,13 +910,12 @@ namespace SelvaTro.DataBase
                             WebClient request = new WebClient();
                             request.Credentials = new NetworkCredential("USERNAME", "PASSWORD");
                             request.Headers.Add("Content-Type", "image/png");
-                            string _imageName = _pngName;
 
                             string url = string.Format("{0}/{1}/{2}/{3}?rev={4}",
-                                DBGetRev(_conn),
+                                DBAddress(_conn),
                                 _DBName,
                                 _jobName,
-                                _imageName.ToLower(),
+                                _pngName.ToLower(),
                                 _rev);
 
 
@@ -1044,7 +1018,7 @@ namespace SelvaTro.DataBase
                 }
                 else if (_DBType == CouchDB.enumTypeDB.commands)
                 {
-                    _DBName = CommandsDB;
+                    _DBName = CommandsName;
                 }
                 try
                 {
@@ -1093,7 +1067,7 @@ namespace SelvaTro.DataBase
                 }
                 else if (_DBType == CouchDB.enumTypeDB.commands)
                 {
-                    _DBName = CommandsDB;
+                    _DBName = CommandsName;
                 }
                 try
                 {
@@ -1364,7 +1338,7 @@ namespace SelvaTro.DataBase
         
         #endregion
 
-        #region "Administrate Database
+        #region Administrate Database
 
         public static int ExistsDB(string _webRequest)
         {
@@ -1384,10 +1358,10 @@ namespace SelvaTro.DataBase
                     _user = "Basic " + _user;
                     webRequest.Headers.Add("AUTHORIZATION", _user);
 
-                    string result2 = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()).ReadToEnd();
-                    if (result2.IndexOf("error") > 0)
+                    string response = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()).ReadToEnd();
+                    if (response.IndexOf("error") > 0)
                     {
-                        LogFiles.SaveLogFile("postexDB " + result2, LogLevel.ERROR);
+                        LogFiles.SaveLogFile("postexDB " + response, LogLevel.ERROR);
                         result = 1;
                     }
                     else
@@ -1423,10 +1397,10 @@ namespace SelvaTro.DataBase
                     _user = "Basic " + _user;
                     webRequest.Headers.Add("AUTHORIZATION", _user);
 
-                    string result2 = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()).ReadToEnd();
-                    if (result2.IndexOf("error") > 0)
+                    string response = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()).ReadToEnd();
+                    if (response.IndexOf("error") > 0)
                     {
-                        LogFiles.SaveLogFile("postcrDB " + result2, LogLevel.ERROR);
+                        LogFiles.SaveLogFile("postcrDB " + response, LogLevel.ERROR);
                         result = false;
                     }
                     else
@@ -1454,27 +1428,27 @@ namespace SelvaTro.DataBase
 		            //security configuration
                     string _json = "{\"admins\":{ \"names\":[],\"roles\":[]},\"members\":{\"names\": [],\"roles\":[]}}";
 
-                    HttpWebRequest webRequest2 = (HttpWebRequest)WebRequest.Create(string.Format("{0}/_security", _webRequest));
-                    webRequest2.Timeout = requestTimeout;
-                    webRequest2.Method = "PUT";
-                    webRequest2.ContentType = "application/json";
-                    webRequest2.UserAgent = "Mozilla/5.0 (Windows NT 5.1; rv:28.0) Gecko/20100101 Firefox/28.0";
+                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(string.Format("{0}/_security", _webRequest));
+                    webRequest.Timeout = requestTimeout;
+                    webRequest.Method = "PUT";
+                    webRequest.ContentType = "application/json";
+                    webRequest.UserAgent = "Mozilla/5.0 (Windows NT 5.1; rv:28.0) Gecko/20100101 Firefox/28.0";
                     //authentication
                     string _user = @"USERNAME:PASSWORD";
                     _user = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(_user));
                     _user = "Basic " + _user;
-                    webRequest2.Headers.Add("AUTHORIZATION", _user);
+                    webRequest.Headers.Add("AUTHORIZATION", _user);
 
                     //serialize object in json format
                     Byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(_json);
-                    webRequest2.ContentLength = byteArray.Length;
-                    using (Stream postStream = webRequest2.GetRequestStream())
+                    webRequest.ContentLength = byteArray.Length;
+                    using (Stream postStream = webRequest.GetRequestStream())
                     {
                         postStream.Write(byteArray, 0, byteArray.Length);
                     }
 
-                    string result2 = new StreamReader(((HttpWebResponse)webRequest2.GetResponse()).GetResponseStream()).ReadToEnd();
-                    if (result2.IndexOf("error") > 0)
+                    string response = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream()).ReadToEnd();
+                    if (response.IndexOf("error") > 0)
                     {
                         result = false;
                     }
