@@ -151,12 +151,12 @@ namespace SelvaTro.Classes
             byte B = (byte)_rgb[2];
 
             double red = R / 255d;
-            double greenl = G / 255d;
+            double green = G / 255d;
             double blue = B / 255d;
-            double K = Math.Min((1 - red), Math.Min((1 - greenl), (1 - blue)));
+            double K = Math.Min((1 - red), Math.Min((1 - green), (1 - blue)));
 
             double C = (1 - red - K) / (1 - K);
-            double M = (1 - greenl - K) / (1 - K);
+            double M = (1 - green - K) / (1 - K);
             double Y = (1 - blue - K) / (1 - K);
             return new[] { C.ToString("0.00"), M.ToString("0.00"), Y.ToString("0.00"), K.ToString("0.00") };
         }
@@ -168,9 +168,9 @@ namespace SelvaTro.Classes
             string cyan = Math.Round(cmyk.C, 2).ToString();
             string magenta = Math.Round(cmyk.M, 2).ToString();
             string yellow = Math.Round(cmyk.Y, 2).ToString();
-            string kontra = Math.Round(cmyk.K, 2).ToString();
+            string black = Math.Round(cmyk.K, 2).ToString();
 
-            return new[] { cyan, magenta, yellow, kontra };
+            return new[] { cyan, magenta, yellow, black };
         }
 
         private struct stValue

@@ -9,7 +9,7 @@ namespace SelvaTro.Classes
     {
         private static Hashtable keyPairs = new Hashtable();
         private static string strPressConnectionPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/DI/InkzonePerfect8/pressconnection.xml";
-        private static string strPressConnectionPath1 = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/DI/InkzonePerfect8/pressconnection.sil";
+        private static string strPressConnectionCopyPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/DI/InkzonePerfect8/pressconnection.sil";
         private static string m_strCfgPathFile;
         private static string m_strClientIPAddress = "127.0.0.1";
         private static string m_strClientPort = "5984";
@@ -503,8 +503,8 @@ namespace SelvaTro.Classes
             KeyWidth = 32.5;
             if (File.Exists(strPressConnectionPath))
             {
-                File.Copy(strPressConnectionPath, strPressConnectionPath1, true);
-                string content = File.ReadAllText(strPressConnectionPath1);
+                File.Copy(strPressConnectionPath, strPressConnectionCopyPath, true);
+                string content = File.ReadAllText(strPressConnectionCopyPath);
                 try
                 {
                     System.Xml.XmlDocument doc = new System.Xml.XmlDocument();

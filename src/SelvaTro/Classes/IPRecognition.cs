@@ -18,11 +18,11 @@ namespace SelvaTro.Classes
 
             if (setIP != ConfigFile.ServerIPAddress)
             {
-                string[] tmpSplit = ConfigFile.LocalPC_IP.Split('.');
-                if (tmpSplit.Length == 4)
+                string[] ipParts = ConfigFile.LocalPC_IP.Split('.');
+                if (ipParts.Length == 4)
                 {
-                    tmpSplit[3] = "255";
-                    strBroadcastingAdr = String.Join(".", tmpSplit);
+                    ipParts[3] = "255";
+                    strBroadcastingAdr = String.Join(".", ipParts);
                 }
 
                 Thread broadCastingSend_press_asyc = new Thread(BroadCastingSend_Press_asyc);
@@ -140,12 +140,12 @@ namespace SelvaTro.Classes
             if (receiveString.StartsWith(textToCompare))
             {
                 receiveString = receiveString.Remove(0, textToCompare.Length);
-                if (IPAddress.TryParse(receiveString, out IPAddress ip2))
+                if (IPAddress.TryParse(receiveString, out IPAddress ip))
                 {
-                    if (ConfigFile.ServerIPAddress != ip2.ToString())
+                    if (ConfigFile.ServerIPAddress != ip.ToString())
                     {
                         LogFiles.SaveLogFile("izplotserver sends : " + receiveString, (int)Constants.eLogType.info);
-                        ConfigFile.ServerIPAddress = ip2.ToString();
+                        ConfigFile.ServerIPAddress = ip.ToString();
                         ConfigFile.SaveFile();
                     }
                 }

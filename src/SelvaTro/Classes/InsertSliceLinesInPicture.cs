@@ -87,7 +87,7 @@ namespace SelvaTro.Classes
 
         private MagickImage GetGradient(ColorRGB _color)
         {
-            ColorRGB rgbWhity = new ColorRGB(255, 255, 255);
+            ColorRGB rgbWhite = new ColorRGB(255, 255, 255);
             ColorRGB rgbColor = _color;
 
             MagickImage img = new MagickImage(MagickColors.Cyan, 10, 100);
@@ -96,9 +96,9 @@ namespace SelvaTro.Classes
             for (int i = 0; i < 100; i++)
             {
                 byte[] colPixel = new byte[3];
-                colPixel[0] = (byte)(calcPixel(rgbColor.R, rgbWhity.R, i));
-                colPixel[1] = (byte)(calcPixel(rgbColor.G, rgbWhity.G, i));
-                colPixel[2] = (byte)(calcPixel(rgbColor.B, rgbWhity.B, i));
+                colPixel[0] = (byte)(calcPixel(rgbColor.R, rgbWhite.R, i));
+                colPixel[1] = (byte)(calcPixel(rgbColor.G, rgbWhite.G, i));
+                colPixel[2] = (byte)(calcPixel(rgbColor.B, rgbWhite.B, i));
 
                 for (int j = 0; j < 10; j++)
                 {
@@ -150,14 +150,14 @@ namespace SelvaTro.Classes
 
         private MagickImage ConvertMatToMagickImage(Mat input)
         {
-            string f = Path.GetTempFileName();
-            string tmpRLEJPEG = Path.Combine(Path.GetDirectoryName(f), Path.GetFileNameWithoutExtension(f) + ".tif");
-            input.Save(tmpRLEJPEG);
+            string tempFile = Path.GetTempFileName();
+            string tifFile = Path.Combine(Path.GetDirectoryName(tempFile), Path.GetFileNameWithoutExtension(tempFile) + ".tif");
+            input.Save(tifFile);
 
-            MagickImage image = new MagickImage(tmpRLEJPEG);
+            MagickImage image = new MagickImage(tifFile);
 
-            File.Delete(f);
-            File.Delete(tmpRLEJPEG);
+            File.Delete(tempFile);
+            File.Delete(tifFile);
             return image;
         }
     }

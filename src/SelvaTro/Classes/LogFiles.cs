@@ -120,20 +120,20 @@ namespace SelvaTro.Classes
                 {
                     if (fileName.Length > 8)
                     {
-                        long fileData;
-                        long.TryParse(fileName.Substring(0, 8), out fileData);
-                        if (fileData > 2000)
+                        long fileDate;
+                        long.TryParse(fileName.Substring(0, 8), out fileDate);
+                        if (fileDate > 2000)
                         {
-                            if (pastDate > fileData)
+                            if (pastDate > fileDate)
                             {
                                 File.Delete(file);
                             }
                         }
                     }
                 }
-                catch (IOException osx)
+                catch (IOException ex)
                 {
-                    SaveLogFile(osx.Message, (int)Constants.eLogType.info);
+                    SaveLogFile(ex.Message, (int)Constants.eLogType.info);
                 }
    
             }

@@ -13,9 +13,9 @@ namespace SelvaTro.Controls
         {
             get
             {
-                var prams = base.CreateParams;
-                prams.ClassName = "SysIPAddress32";
-                return prams;
+                var createParams = base.CreateParams;
+                createParams.ClassName = "SysIPAddress32";
+                return createParams;
             }
         }
     }

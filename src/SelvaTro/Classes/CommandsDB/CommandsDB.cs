@@ -54,37 +54,37 @@ namespace SelvaTro.Classes.CommandsDB
       string seq = CouchDB.ReadCommandLastSeq(CouchDB.enumTypeConnection.Client);
       while (RunThread)
       {
-        dynamic sscommands = JsonConvert.DeserializeObject(CouchDB.ReadCommandDocument(CouchDB.enumTypeConnection.Client, 1, seq));        
-        if (sscommands?.results?.Count > 0)
+        dynamic changes = JsonConvert.DeserializeObject(CouchDB.ReadCommandDocument(CouchDB.enumTypeConnection.Client, 1, seq));
+        if (changes?.results?.Count > 0)
         {
-          for (int i = 0; i < sscommands.results.Count; i++)
+          for (int i = 0; i < changes.results.Count; i++)
           {
-            string IDjob = sscommands.results[i].id;
-            string[] sIDjob = IDjob.Split('_');
-            seq = sscommands.results[i].seq;
-            if (sIDjob.Count() == 3)
+            string commandID = changes.results[i].id;
+            string[] idParts = commandID.Split('_');
+            seq = changes.results[i].seq;
+            if (idParts.Count() == 3)
             {
-              if (sIDjob[2] == "RebuildImage")
+              if (idParts[2] == "RebuildImage")
               {
-                dynamic ssjob = JsonConvert.DeserializeObject(CouchDB.Get_Couch_content(CouchDB.enumTypeConnection.Client, CouchDB.enumTypeDB.commands, IDjob));
-                int iPrepress = 1;
-                if (ssjob.prepress != null)
-                  Int32.TryParse((string)ssjob.prepress, out iPrepress);
+                dynamic command = JsonConvert.DeserializeObject(CouchDB.Get_Couch_content(CouchDB.enumTypeConnection.Client, CouchDB.enumTypeDB.commands, commandID));
+                int prepress = 1;
+                if (command.prepress != null)
+                  Int32.TryParse((string)command.prepress, out prepress);
 
-                if (iPrepress == 2)
+                if (prepress == 2)
                 {
-                  using (RebuidComposition2 rebuid = new RebuidComposition2((string)ssjob.job_name))
+                  using (RebuidComposition2 rebuild = new RebuidComposition2((string)command.job_name))
                   {
-                    CouchDB.WriteCommandDocument(CouchDB.enumTypeConnection.Server, (string)ssjob.job_name, 2, rebuid.Error == "");
-                    LogFiles.SaveLogFile(String.Format("Rebuild composition: {0}", rebuid.Error), (int)Constants.eLogType.info);
+                    CouchDB.WriteCommandDocument(CouchDB.enumTypeConnection.Server, (string)command.job_name, 2, rebuild.Error == "");
+                    LogFiles.SaveLogFile(String.Format("Rebuild composition: {0}", rebuild.Error), (int)Constants.eLogType.info);
                   }
                 }
                 else
                 {
-                  using (RebuidComposition rebuid = new RebuidComposition((string)ssjob.job_name))
+                  using (RebuidComposition rebuild = new RebuidComposition((string)command.job_name))
                   {
-                    CouchDB.WriteCommandDocument(CouchDB.enumTypeConnection.Server, (string)ssjob.job_name	, 1, rebuid.Error == "");
-                    LogFiles.SaveLogFile(String.Format("Rebuild composition: {0}", rebuid.Error), (int)Constants.eLogType.info);
+                    CouchDB.WriteCommandDocument(CouchDB.enumTypeConnection.Server, (string)command.job_name, 1, rebuild.Error == "");
+                    LogFiles.SaveLogFile(String.Format("Rebuild composition: {0}", rebuild.Error), (int)Constants.eLogType.info);
                   }
                 }
               }

@@ -134,12 +134,12 @@ namespace SelvaTro.Classes.Rebuid
             byte g = (byte)_rgb[1];// value of Green is 0 to 255 
             byte b = (byte)_rgb[2];// value of Blue is 0 to 255 
 
-            double Cyan = Math.Min(1 - r / 255d, Math.Min(1 - g / 255d, 1 - b / 255d));
-            double Magenta = (1 - r / 255d - Cyan) / (1 - Cyan);
-            double Yellow = (1 - g / 255d - Cyan) / (1 - Cyan);
-            double Key = (1 - b / 255d - Cyan) / (1 - Cyan);
+            double Key = Math.Min(1 - r / 255d, Math.Min(1 - g / 255d, 1 - b / 255d));
+            double Cyan = (1 - r / 255d - Key) / (1 - Key);
+            double Magenta = (1 - g / 255d - Key) / (1 - Key);
+            double Yellow = (1 - b / 255d - Key) / (1 - Key);
 
-            return new string[] { Magenta.ToString("0.00"), Yellow.ToString("0.00"), Key.ToString("0.00"), Cyan.ToString("0.00") };
+            return new string[] { Cyan.ToString("0.00"), Magenta.ToString("0.00"), Yellow.ToString("0.00"), Key.ToString("0.00") };
         }
         private string[] ConvertRGBArrayToCMYK(int[] RGBColor)
         {

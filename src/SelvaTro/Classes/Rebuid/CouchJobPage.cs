@@ -1,7 +1,6 @@
 using ImageMagick;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using SelvaTro.Forms.Preview;
@@ -42,10 +41,10 @@ namespace SelvaTro.Classes.Rebuid
             finalImageWithSpotColor = CMYKImage;
             if (CMYKImage != null)
             {
-                MagickImage _tmpImage = FinalSpotImageBuilder(CMYKImage, spotSeparations, size);
-                if (_tmpImage?.Width > 0 && _tmpImage?.Height > 0)
+                MagickImage spotImage = FinalSpotImageBuilder(CMYKImage, spotSeparations, size);
+                if (spotImage?.Width > 0 && spotImage?.Height > 0)
                 {
-                    finalImageWithSpotColor = _tmpImage;
+                    finalImageWithSpotColor = spotImage;
                 }
             }
         }
@@ -64,17 +63,12 @@ namespace SelvaTro.Classes.Rebuid
             {
                 SpotSeparations.ForEach(element =>
                 {
-                    var timeCounter = new Stopwatch();
-                    timeCounter.Start();
-
                     MagickColor c = MagickColor.FromRgb((Byte)element.RGBColor[0].ToInt(),
                                                         (Byte)element.RGBColor[1].ToInt(),
                                                         (Byte)element.RGBColor[2].ToInt());
                     element.Image.ConvertGray2Color(c, true);
 
                     finalSpot = ImageOrientationComposition(CMYKPreview, element.Image, 0, CompositeOperator.Over, Channels.All);
-
-                    timeCounter.Stop();
                 });
                 if (bplate)
                 {

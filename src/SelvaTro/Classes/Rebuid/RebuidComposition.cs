@@ -87,7 +87,7 @@ namespace SelvaTro.Classes.Rebuid
             Images = new List<CouchImage>();
             foreach (var a in dJob._attachments)
             {
-                Bitmap b = (Bitmap)CouchDB.Get_Couch_Image(CouchDB.enumTypeConnection.Client, CouchDB.enumTypeDB.finalJob, jobName, a.Name);
+                Bitmap b = CouchDB.Get_Couch_Image(CouchDB.enumTypeConnection.Client, CouchDB.enumTypeDB.finalJob, jobName, a.Name);
                 if (b == null) return "Error load image";
                 CouchImage im = new CouchImage();
                 im.Name = a.Name;
@@ -217,8 +217,8 @@ namespace SelvaTro.Classes.Rebuid
         }
         private void InsertComposition2(CouchJobPage page)
         {
-            int version = CouchDB.ExistsDB(string.Format("http://{0}:{1}/{2}", ConfigFile.ClientIPAddress_Local, ConfigFile.ClientPort, "inkzone-prepress-2"));
-            if (version >= 0)
+            int statusdb = CouchDB.ExistsDB(string.Format("http://{0}:{1}/{2}", ConfigFile.ClientIPAddress_Local, ConfigFile.ClientPort, "inkzone-prepress-2"));
+            if (statusdb >= 0)
             {
                 if (page.Front.ComposedImage != null)
                 {
@@ -306,7 +306,7 @@ namespace SelvaTro.Classes.Rebuid
             });
             if (spotImages.Count > 0)
             {
-                side.ComposedImage = (new SpotImageCreator(side.ComposedImage, spotImages, size).finalImageWithSpotColor);
+                side.ComposedImage = new SpotImageCreator(side.ComposedImage, spotImages, size).finalImageWithSpotColor;
             }
             return side;
         }

@@ -57,11 +57,11 @@ namespace SelvaTro.Classes.Rebuid
         {
             if (cPage.Front.ComposedImage != null)
             {
-                InsertSliceLinesInPicture _ImageWithAllLines = new InsertSliceLinesInPicture(cPage.Front.ComposedImage.ToBitmap(), ConfigFile.KeyWidth.MmToPixel(25).ToInt(),
+                InsertSliceLinesInPicture imageWithAllLines = new InsertSliceLinesInPicture(cPage.Front.ComposedImage.ToBitmap(), ConfigFile.KeyWidth.MmToPixel(25).ToInt(),
                     _finalColor: new ColorRGB(1, 1, 1));
 
-                _ImageWithAllLines.ConvertedImage.ColorSpace = ColorSpace.CMYK;
-                cPage.Front.ComposedImage = _ImageWithAllLines.ConvertedImage;
+                imageWithAllLines.ConvertedImage.ColorSpace = ColorSpace.CMYK;
+                cPage.Front.ComposedImage = imageWithAllLines.ConvertedImage;
             }
         }
         private string GetSeparations()
@@ -72,11 +72,11 @@ namespace SelvaTro.Classes.Rebuid
 
             for (int sheetIndex = 0; sheetIndex < jobData.rows.Count; sheetIndex++)
             {
-                string id1 = jobData.rows[sheetIndex]["id"];
-                string id2 = jobData.rows[sheetIndex]["key"];
-                if (id1 != null && id2 != null & id1 != id2)
+                string id = jobData.rows[sheetIndex]["id"];
+                string key = jobData.rows[sheetIndex]["key"];
+                if (id != null && key != null && id != key)
                 {
-                    PagesID.Add(id1);
+                    PagesID.Add(id);
                 }
             }
 
