@@ -82,14 +82,13 @@ namespace SelvaTro.Classes
 
         private string RemoveEndStringTillNumber(string value)
         {
-            string val = value;
-            for (int i = val.Length - 1; i >= 0; i--)
+            for (int i = value.Length - 1; i >= 0; i--)
             {
-                if (Char.IsDigit(val[i]))
-                    if (i < val.Length - 1)
-                        return val.Substring(0, i + 2);
+                if (Char.IsDigit(value[i]))
+                    if (i < value.Length - 1)
+                        return value.Substring(0, i + 2);
             }
-            return val;
+            return value;
         }
 
         private int ComputeLevenshteinDistance(string source, string target)

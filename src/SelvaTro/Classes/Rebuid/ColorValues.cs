@@ -14,10 +14,10 @@ namespace SelvaTro.Classes.Rebuid
 
         public ColorValues(string currColor)
         {
-            string _color = currColor.ToUpper();
-            if (_color.Equals("CYAN") || _color.Equals("MAGENTA") || _color.Equals("YELLOW") || _color.Equals("BLACK"))
+            string upperColor = currColor.ToUpper();
+            if (upperColor.Equals("CYAN") || upperColor.Equals("MAGENTA") || upperColor.Equals("YELLOW") || upperColor.Equals("BLACK"))
             {
-                switch (_color)
+                switch (upperColor)
                 {
                     case "CYAN":
                         CMYKColor = new string[] { "1", "0", "0", "0" };
@@ -73,15 +73,14 @@ namespace SelvaTro.Classes.Rebuid
 
         private string RemoveEndStringTillNumber(string value)
         {
-            string _value = value;
-            for (int i = _value.Length - 1; i >= 0; i--)
+            for (int i = value.Length - 1; i >= 0; i--)
             {
-                if (Char.IsDigit(_value[i]) && i < (_value.Length - 1))
+                if (Char.IsDigit(value[i]) && i < (value.Length - 1))
                 {
-                    return _value.Substring(0, i + 2);
+                    return value.Substring(0, i + 2);
                 }
             }
-            return _value;
+            return value;
         }
         private int ComputeLevenshteinDistance(string source, string target)
         {
